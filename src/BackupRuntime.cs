@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace FileBackup
+{
+    static class BackupRuntime
+    {
+        private sealed class FileMatcher
+        {
+            public ComponentManifest SourceFile;
+
+            internal bool Matches(Dictionary<string, dynamic> x)
+            {
+                return x[StringResolver.de(9603)].Equals(SourceFile.Path);
+            }
+        }
+
+        private sealed class CopyJob
+        {
+            /// <summary>
+            /// The count lives on the instance, so attempts carry across calls.
+            /// </summary>
+            public int attempts;
+            public string targetDirectory;
+            public string log;
+
+            internal void CopyWithRetry(Dictionary<string, dynamic> d)
+            {
+                long y = 0;
+
+                // Sizes are compared as decimal strings, and y starts at 0, so a record whose
+                // expected size is "0" never enters the loop.
+                while (d[StringResolver.de(9843)] != "" + y && d[StringResolver.de(9803)] != StringResolver.de(10024) && attempts <= 100)
+                {
+                    attempts++;
+                    var target = Path.Combine(targetDirectory, d[StringResolver.de(9603)]);
+                    FileHelper.SetTarget(d[StringResolver.de(9803)], d[StringResolver.de(9603)], targetDirectory);
+                    // A missing target ends the job with no further attempts.
+                    if (!File.Exists(target)) return;
+                    FileHelper.Delete(d[StringResolver.de(9603)]);
+                    var f = new FileInfo(target);
+                    y = f.Length;
+                    if (d[StringResolver.de(9843)] == "" + y)
+                    {
+                        log += string.Format(StringResolver.de(9854), DateTime.Now, d[StringResolver.de(9285)]);
+                        try
+                        {
+                            var source = FileHelper.ReadPath(d[StringResolver.de(9603)]);
+                            if (File.Exists(source))
+                            {
+                                // File.Copy without overwrite throws when the destination exists,
+                                // so the old source copy is removed first.
+                                File.Delete(source);
+                            }
+                            File.Copy(target, source);
+                        }
+                        catch (Exception)
+                        {
+                        }
+                    }
+                }
+            }
+        }
+    }
+}
