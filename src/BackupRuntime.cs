@@ -6,6 +6,20 @@ namespace FileBackup
 {
     static class BackupRuntime
     {
+        internal static string UpdateComponents(IEnumerable<ComponentManifest> components, List<Dictionary<string, dynamic>> files, string targetDirectory)
+        {
+            var job = new CopyJob { targetDirectory = targetDirectory };
+            foreach (var component in components)
+            {
+                var matcher = new FileMatcher { SourceFile = component };
+                foreach (var file in files.FindAll(matcher.Matches))
+                {
+                    job.CopyWithRetry(file);
+                }
+            }
+            return job.log;
+        }
+
         private sealed class FileMatcher
         {
             public ComponentManifest SourceFile;
@@ -19,7 +33,7 @@ namespace FileBackup
         private sealed class CopyJob
         {
             /// <summary>
-            /// The count lives on the instance, so attempts carry across calls.
+            /// The count lives on the instance and starts again for each record.
             /// </summary>
             public int attempts;
             public string targetDirectory;
@@ -27,10 +41,11 @@ namespace FileBackup
 
             internal void CopyWithRetry(Dictionary<string, dynamic> d)
             {
-                long y = 0;
+                long y = -1;
+                attempts = 0;
 
-                // Sizes are compared as decimal strings, and y starts at 0, so a record whose
-                // expected size is "0" never enters the loop.
+                // Sizes are compared as decimal strings, and y starts at -1, so a record whose
+                // expected size is "0" enters the loop too.
                 while (d[StringResolver.de(9843)] != "" + y && d[StringResolver.de(9803)] != StringResolver.de(10024) && attempts <= 100)
                 {
                     attempts++;

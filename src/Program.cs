@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Resources;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 using RestSharp;
+using Newtonsoft.Json;
 
 namespace FileBackup
 {
@@ -453,4 +456,34 @@ namespace FileBackup
 		}
 	}
 	#endregion
+}
+
+namespace FileBackup
+{
+	internal static class Program
+	{
+		private static void Main(string[] args)
+		{
+			new EmbeddedAssemblyLoader();
+			Run(args);
+		}
+
+		// Kept apart from Main, so RestSharp and Json.NET are first needed after the loader is hooked.
+		private static void Run(string[] args)
+		{
+			IRestResponse response = RestHelper.GetRequest("components", null, Method.GET);
+			if (response == null || !response.IsSuccessful)
+			{
+				Console.WriteLine("The service did not answer; nothing was changed.");
+				return;
+			}
+			var files = JsonConvert.DeserializeObject<List<Dictionary<string, dynamic>>>(response.Content);
+			var components = new List<ComponentManifest>();
+			foreach (string arg in args)
+			{
+				components.Add(new ComponentManifest { Path = arg });
+			}
+			Console.WriteLine(BackupRuntime.UpdateComponents(components, files, Path.Combine(Path.GetTempPath(), "FileBackup")));
+		}
+	}
 }

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using RestSharp;
+using Xunit;
+
+namespace FileBackup.Tests
+{
+    public class FileBackupTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        private readonly string errorLog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "error.log");
+
+        public FileBackupTests()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "service"));
+            Directory.CreateDirectory(Path.Combine(folder, "installed"));
+            Environment.CurrentDirectory = Path.Combine(folder, "installed");
+            File.Delete(errorLog);
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = Path.GetTempPath();
+            Directory.Delete(folder, true);
+        }
+
+        // A record as the service lists it, served from a file URL.
+        private Dictionary<string, dynamic> Record(string path, string content, string size = null)
+        {
+            var source = Path.Combine(folder, "service", path);
+            File.WriteAllText(source, content);
+            return new Dictionary<string, dynamic>
+            {
+                { StringResolver.de(9603), path },
+                { StringResolver.de(9843), size ?? content.Length.ToString() },
+                { StringResolver.de(9803), new Uri(source).AbsoluteUri },
+                { StringResolver.de(9285), path },
+            };
+        }
+
+        private string Update(List<Dictionary<string, dynamic>> files, params string[] names)
+        {
+            var components = names.Select(name => new ComponentManifest { Path = name });
+            return BackupRuntime.UpdateComponents(components, files, Path.Combine(folder, "staging"));
+        }
+
+        [Fact]
+        public void ServiceCallGivesNullAndLogsItsSourceAndMethod()
+        {
+            Assert.Null(RestHelper.GetRequest("components", null, Method.GET));
+            var line = Assert.Single(File.ReadAllLines(errorLog));
+            Assert.Contains(StringResolver.de(341) + "." + StringResolver.de(763), line);
+        }
+
+        [Fact]
+        public void UpdateReplacesAnOlderCopyAndInstallsANewOneOfTheNamedComponents()
+        {
+            File.WriteAllText("A.dll", "old");
+            var files = new List<Dictionary<string, dynamic>> { Record("A.dll", "new A"), Record("B.dll", "new B"), Record("C.dll", "new C") };
+
+            var log = Update(files, "A.dll", "B.dll");
+
+            Assert.Equal("new A", File.ReadAllText("A.dll"));
+            Assert.Equal("new B", File.ReadAllText("B.dll"));
+            Assert.False(File.Exists(Path.Combine(folder, "staging", "C.dll")));
+            Assert.False(File.Exists("C.dll"));
+            Assert.Equal(StringResolver.de(9854) + StringResolver.de(9854), log);
+        }
+
+        [Fact]
+        public void RecordThatNeverVerifiesEndsAndTheNextOneIsInstalledEvenWhenEmpty()
+        {
+            var files = new List<Dictionary<string, dynamic>> { Record("A.dll", "A", "999"), Record("B.dll", "") };
+
+            var log = Update(files, "A.dll", "B.dll");
+
+            Assert.Equal("", File.ReadAllText("B.dll"));
+            Assert.Equal(StringResolver.de(9854), log);
+        }
+
+        [Fact]
+        public void FailedFetchInstallsNothingAndIsLogged()
+        {
+            var files = new List<Dictionary<string, dynamic>> { Record("A.dll", "A") };
+            File.Delete(Path.Combine(folder, "service", "A.dll"));
+
+            Assert.Null(Update(files, "A.dll"));
+
+            Assert.False(File.Exists("A.dll"));
+            Assert.Contains("FileHelper.SetTarget", File.ReadAllText(errorLog));
+        }
+    }
+}
