@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using RestSharp;
@@ -90,6 +92,29 @@ namespace FileBackup.Tests
 
             Assert.False(File.Exists("A.dll"));
             Assert.Contains("FileHelper.SetTarget", File.ReadAllText(errorLog));
+        }
+
+        [Fact]
+        public void LogoIsThePlaceholderBitmap()
+        {
+            Assert.Equal(new Size(16, 16), Resources2.Logo.Size);
+        }
+
+        [Fact]
+        public void ProgramRunsAloneInAFolderWithItsDependenciesFromItsResources()
+        {
+            var exe = typeof(RestHelper).Assembly.Location;
+            File.Copy(exe, Path.Combine(folder, "FileBackup.exe"));
+            File.Copy(exe + ".config", Path.Combine(folder, "FileBackup.exe.config"));
+            var start = new ProcessStartInfo("mono", "FileBackup.exe A.dll") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true };
+
+            using (var process = Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+                Assert.Equal("The service did not answer; nothing was changed.", output.Trim());
+            }
         }
     }
 }
