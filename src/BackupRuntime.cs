@@ -53,14 +53,13 @@ namespace FileBackup
                     FileHelper.SetTarget(d[StringResolver.de(9803)], d[StringResolver.de(9603)], targetDirectory);
                     // A missing target ends the job with no further attempts.
                     if (!File.Exists(target)) return;
-                    FileHelper.Delete(d[StringResolver.de(9603)]);
                     var f = new FileInfo(target);
                     y = f.Length;
                     if (d[StringResolver.de(9843)] == "" + y)
                     {
-                        log += string.Format(StringResolver.de(9854), DateTime.Now, d[StringResolver.de(9285)]);
                         try
                         {
+                            FileHelper.Delete(d[StringResolver.de(9603)]);
                             var source = FileHelper.ReadPath(d[StringResolver.de(9603)]);
                             if (File.Exists(source))
                             {
@@ -69,9 +68,11 @@ namespace FileBackup
                                 File.Delete(source);
                             }
                             File.Copy(target, source);
+                            log += string.Format(StringResolver.de(9854), DateTime.Now, d[StringResolver.de(9285)]);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            ErrorLogger.hp(ex.Message, "BackupRuntime", "CopyWithRetry", false);
                         }
                     }
                 }

@@ -72,26 +72,32 @@ namespace FileBackup.Tests
         }
 
         [Fact]
-        public void RecordThatNeverVerifiesEndsAndTheNextOneIsInstalledEvenWhenEmpty()
+        public void RecordThatNeverVerifiesEndsKeepingItsCopyAndTheNextOneIsInstalledEvenWhenEmpty()
         {
+            File.WriteAllText("A.dll", "old");
             var files = new List<Dictionary<string, dynamic>> { Record("A.dll", "A", "999"), Record("B.dll", "") };
 
             var log = Update(files, "A.dll", "B.dll");
 
+            Assert.Equal("old", File.ReadAllText("A.dll"));
             Assert.Equal("", File.ReadAllText("B.dll"));
             Assert.Equal(StringResolver.de(9854), log);
         }
 
         [Fact]
-        public void FailedFetchInstallsNothingAndIsLogged()
+        public void FailedFetchOrInstallIsLoggedAndNotReported()
         {
-            var files = new List<Dictionary<string, dynamic>> { Record("A.dll", "A") };
+            Directory.CreateDirectory(Path.Combine(folder, "service", "lib"));
+            var files = new List<Dictionary<string, dynamic>> { Record("A.dll", "A"), Record("lib/B.dll", "B") };
             File.Delete(Path.Combine(folder, "service", "A.dll"));
 
-            Assert.Null(Update(files, "A.dll"));
+            // lib/ is not in the installed folder, so the copy of B.dll fails.
+            Assert.Null(Update(files, "A.dll", "lib/B.dll"));
 
             Assert.False(File.Exists("A.dll"));
-            Assert.Contains("FileHelper.SetTarget", File.ReadAllText(errorLog));
+            var errors = File.ReadAllText(errorLog);
+            Assert.Contains("FileHelper.SetTarget", errors);
+            Assert.Contains("BackupRuntime.CopyWithRetry", errors);
         }
 
         [Fact]
