@@ -72,7 +72,7 @@ namespace FileBackup
                         }
                         catch (Exception ex)
                         {
-                            ErrorLogger.hp(ex.Message, "BackupRuntime", "CopyWithRetry", false);
+                            ErrorLogger.Log(ex.Message, "BackupRuntime", "CopyWithRetry", false);
                         }
                     }
                 }

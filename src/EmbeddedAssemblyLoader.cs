@@ -6,12 +6,12 @@ namespace FileBackup
 {
     internal partial class EmbeddedAssemblyLoader
     {
-        private static string at(Assembly assembly)
+        private static string GetFullName(Assembly assembly)
         {
             return assembly.FullName;
         }
 
-        private static Assembly at(object sender, ResolveEventArgs args)
+        private static Assembly ResolveAssembly(object sender, ResolveEventArgs args)
         {
             using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(new AssemblyName(args.Name).Name + ".dll"))
             {
@@ -25,7 +25,7 @@ namespace FileBackup
             }
         }
 
-        private static Assembly au(object sender, ResolveEventArgs args)
+        private static Assembly ResolveResource(object sender, ResolveEventArgs args)
         {
             return mainAssembly != null && mainAssembly.GetManifestResourceNames().Contains(args.Name) ? mainAssembly : null;
         }

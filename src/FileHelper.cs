@@ -21,7 +21,7 @@ namespace FileBackup
             }
             catch (Exception ex)
             {
-                ErrorLogger.hp(ex.Message, "FileHelper", "SetTarget", false);
+                ErrorLogger.Log(ex.Message, "FileHelper", "SetTarget", false);
             }
         }
 

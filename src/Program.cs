@@ -74,10 +74,10 @@ namespace FileBackup
 		{
 			// The handlers are attached before the Assembly.Load below, so a load the runtime
 			// can't satisfy by itself reaches them.
-			AppDomain.CurrentDomain.ResourceResolve += au;
-			AppDomain.CurrentDomain.AssemblyResolve += at;
+			AppDomain.CurrentDomain.ResourceResolve += ResolveResource;
+			AppDomain.CurrentDomain.AssemblyResolve += ResolveAssembly;
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
-			string str = at(executingAssembly);
+			string str = GetFullName(executingAssembly);
 			EmbeddedAssemblyLoader.mainAssembly = Assembly.Load(str);
 		}
 
@@ -396,10 +396,10 @@ namespace FileBackup
 			{
 				string str;
 				string str1 = uri;
-				// When no uri is given, the base address comes from ServiceConstants.hd().
+				// When no uri is given, the base address comes from ServiceConstants.ServiceUrl().
 				if (uri == null)
 				{
-					str = ServiceConstants.hd();
+					str = ServiceConstants.ServiceUrl();
 				}
 				else
 				{
@@ -450,7 +450,7 @@ namespace FileBackup
 			}
 			catch (Exception ex)
 			{
-				ErrorLogger.hp(ex.Message, StringResolver.de(341), StringResolver.de(763), false);
+				ErrorLogger.Log(ex.Message, StringResolver.de(341), StringResolver.de(763), false);
 			}
 			return null;
 		}

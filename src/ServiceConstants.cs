@@ -4,7 +4,7 @@ namespace FileBackup
 {
     internal static class ServiceConstants
     {
-        internal static string hd()
+        internal static string ServiceUrl()
         {
             return ConfigurationManager.AppSettings["ServiceUrl"];
         }
