@@ -53,8 +53,7 @@ namespace FileBackup
                     FileHelper.SetTarget(d[StringResolver.de(9803)], d[StringResolver.de(9603)], targetDirectory);
                     // A missing target ends the job with no further attempts.
                     if (!File.Exists(target)) return;
-                    var f = new FileInfo(target);
-                    y = f.Length;
+                    y = new FileInfo(target).Length;
                     if (d[StringResolver.de(9843)] == "" + y)
                     {
                         try

@@ -31,13 +31,12 @@ namespace FileBackup
 		{
 			get
 			{
-				global::System.Resources.ResourceManager res = resourceMan;
 				// The manager is created on first use and cached in resourceMan.
-				if (res == null)
+				if (resourceMan == null)
 				{
-					res = (resourceMan = new global::System.Resources.ResourceManager(StringResolver.de(240), typeof(Resources2).Assembly));
+					resourceMan = new global::System.Resources.ResourceManager(StringResolver.de(240), typeof(Resources2).Assembly);
 				}
-				return res;
+				return resourceMan;
 			}
 		}
 
@@ -76,9 +75,7 @@ namespace FileBackup
 			// can't satisfy by itself reaches them.
 			AppDomain.CurrentDomain.ResourceResolve += ResolveResource;
 			AppDomain.CurrentDomain.AssemblyResolve += ResolveAssembly;
-			Assembly executingAssembly = Assembly.GetExecutingAssembly();
-			string str = GetFullName(executingAssembly);
-			EmbeddedAssemblyLoader.mainAssembly = Assembly.Load(str);
+			EmbeddedAssemblyLoader.mainAssembly = Assembly.Load(GetFullName(Assembly.GetExecutingAssembly()));
 		}
 
 		public EmbeddedAssemblyLoader()
@@ -394,18 +391,11 @@ namespace FileBackup
 		{
 			try
 			{
-				string str;
-				string str1 = uri;
 				// When no uri is given, the base address comes from ServiceConstants.ServiceUrl().
 				if (uri == null)
 				{
-					str = ServiceConstants.ServiceUrl();
+					uri = ServiceConstants.ServiceUrl();
 				}
-				else
-				{
-					str = str1;
-				}
-				uri = str;
 				// This sets the process-wide ServicePointManager setting, so every later
 				// connection in the app domain is limited to TLS 1.0 or 1.2, not just this client.
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls12;
@@ -416,8 +406,8 @@ namespace FileBackup
 				};
 				// Both timeouts are int.MaxValue milliseconds, about 24.8 days, so in practice a
 				// call waits until the server or network ends it.
-				restRequest.ReadWriteTimeout = 2147483647;
-				restRequest.Timeout = 2147483647;
+				restRequest.ReadWriteTimeout = int.MaxValue;
+				restRequest.Timeout = int.MaxValue;
 				restRequest.AddHeader(StringResolver.de(515), StringResolver.de(540));
 				restRequest.AddHeader(StringResolver.de(603), StringResolver.de(620));
 				if (body != null)
