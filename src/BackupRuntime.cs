@@ -24,9 +24,9 @@ namespace FileBackup
         {
             public ComponentManifest SourceFile;
 
-            internal bool Matches(Dictionary<string, dynamic> x)
+            internal bool Matches(Dictionary<string, dynamic> record)
             {
-                return x[StringResolver.de(9603)].Equals(SourceFile.Path);
+                return record[StringResolver.de(9603)].Equals(SourceFile.Path);
             }
         }
 
@@ -39,27 +39,27 @@ namespace FileBackup
             public string targetDirectory;
             public string log;
 
-            internal void CopyWithRetry(Dictionary<string, dynamic> d)
+            internal void CopyWithRetry(Dictionary<string, dynamic> record)
             {
-                long y = -1;
+                long size = -1;
                 attempts = 0;
 
-                // Sizes are compared as decimal strings, and y starts at -1, so a record whose
+                // Sizes are compared as decimal strings, and size starts at -1, so a record whose
                 // expected size is "0" enters the loop too.
-                while (d[StringResolver.de(9843)] != "" + y && d[StringResolver.de(9803)] != StringResolver.de(10024) && attempts <= 100)
+                while (record[StringResolver.de(9843)] != "" + size && record[StringResolver.de(9803)] != StringResolver.de(10024) && attempts <= 100)
                 {
                     attempts++;
-                    var target = Path.Combine(targetDirectory, d[StringResolver.de(9603)]);
-                    FileHelper.SetTarget(d[StringResolver.de(9803)], d[StringResolver.de(9603)], targetDirectory);
+                    var target = Path.Combine(targetDirectory, record[StringResolver.de(9603)]);
+                    FileHelper.SetTarget(record[StringResolver.de(9803)], record[StringResolver.de(9603)], targetDirectory);
                     // A missing target ends the job with no further attempts.
                     if (!File.Exists(target)) return;
-                    y = new FileInfo(target).Length;
-                    if (d[StringResolver.de(9843)] == "" + y)
+                    size = new FileInfo(target).Length;
+                    if (record[StringResolver.de(9843)] == "" + size)
                     {
                         try
                         {
-                            FileHelper.Delete(d[StringResolver.de(9603)]);
-                            var source = FileHelper.ReadPath(d[StringResolver.de(9603)]);
+                            FileHelper.Delete(record[StringResolver.de(9603)]);
+                            var source = FileHelper.ReadPath(record[StringResolver.de(9603)]);
                             if (File.Exists(source))
                             {
                                 // File.Copy without overwrite throws when the destination exists,
@@ -67,7 +67,7 @@ namespace FileBackup
                                 File.Delete(source);
                             }
                             File.Copy(target, source);
-                            log += string.Format(StringResolver.de(9854), DateTime.Now, d[StringResolver.de(9285)]);
+                            log += string.Format(StringResolver.de(9854), DateTime.Now, record[StringResolver.de(9285)]);
                         }
                         catch (Exception ex)
                         {

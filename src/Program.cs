@@ -425,18 +425,18 @@ namespace FileBackup
 						}
 					}
 				}
-				// Execute is called at most five times: num takes the values 0 to 4 while passing
+				// Execute is called at most five times: tries takes the values 0 to 4 while passing
 				// the test. The loop stops at the first non-null response, whatever its HTTP
 				// status.
-				int num = 0;
-				IRestResponse iRestResponse = null;
-				while (iRestResponse == null && num++ < 5)
+				int tries = 0;
+				IRestResponse response = null;
+				while (response == null && tries++ < 5)
 				{
-					iRestResponse = restClient.Execute(restRequest);
+					response = restClient.Execute(restRequest);
 				}
 				// Null comes back if all five tries gave null or if anything above threw, so
 				// callers must check for null before reading the response.
-				return iRestResponse;
+				return response;
 			}
 			catch (Exception ex)
 			{
